@@ -421,7 +421,7 @@ namespace CootieBug
             base.OnDeactivated(sender, args);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
         }

@@ -1,0 +1,67 @@
+using CootieLibrary;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace CootieBug.Tests
+{
+    public class LibraryRulesTests
+    {
+        private static readonly Vector2[] Square =
+        {
+            new Vector2(0, 0), new Vector2(100, 0), new Vector2(100, 100), new Vector2(0, 100)
+        };
+
+        [Fact]
+        public void PolygonContainsInsideNotOutsideNorPastItsBox()
+        {
+            // An L shape: its box holds (75, 25), which lies in the cut-out corner.
+            Polygon l = new Polygon(new[]
+            {
+                new Vector2(0, 0), new Vector2(50, 0), new Vector2(50, 50),
+                new Vector2(100, 50), new Vector2(100, 100), new Vector2(0, 100)
+            });
+
+            Assert.True(l.Contains(new Vector2(25, 25)));
+            Assert.True(l.Contains(new Vector2(75, 75)));
+            Assert.False(l.Contains(new Vector2(75, 25)));
+            Assert.False(l.Contains(new Vector2(150, 75)));
+            Assert.False(l.Contains(new Vector2(-1, 50)));
+        }
+
+        [Fact]
+        public void PolygonOfFewerThanThreePointsContainsNothing()
+        {
+            Assert.False(new Polygon(new[] { new Vector2(0, 0), new Vector2(100, 100) }).Contains(new Vector2(50, 50)));
+            Assert.False(new Polygon().Contains(new Vector2(0, 0)));
+        }
+
+        [Fact]
+        public void PerimeterBuildsOneBoundaryPerEdgeClosedToTheFirstPoint()
+        {
+            Customer customer = new Customer();
+            customer.Perimeter = new Polygon(Square);
+
+            Assert.Equal(4, customer.Bounds.Length);
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.Equal(Square[i], customer.Bounds[i].BeginPt);
+                Assert.Equal(Square[(i + 1) % 4], customer.Bounds[i].EndPt);
+            }
+        }
+
+        [Fact]
+        public void DamageTakesHealthScalesSpeedAndStopsAtZero()
+        {
+            Cootie cootie = new Cootie(new Vector2(10, 10));
+            cootie.Velocity = new Vector2(40, 0);
+
+            cootie.Damage(25);
+            Assert.Equal(75, cootie.Health);
+            Assert.Equal(30f, cootie.Velocity.X, 3);
+
+            cootie.Damage(100);
+            Assert.Equal(0, cootie.Health);
+            Assert.Equal(Vector2.Zero, cootie.Velocity);
+        }
+    }
+}
