@@ -241,6 +241,9 @@ namespace CootieBug.Tests
         [DllImport("libSDL2-2.0.so.0")]
         private static extern int SDL_PushEvent(byte[] sdlEvent);
 
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern uint SDL_GetWindowID(IntPtr window);
+
         /// <summary>
         /// Queues a real SDL key event (0x300 down, 0x301 up); the game reads it next frame.
         /// </summary>
@@ -271,6 +274,7 @@ namespace CootieBug.Tests
         {
             byte[] e = new byte[56];
             BitConverter.GetBytes(0x200u).CopyTo(e, 0);
+            BitConverter.GetBytes(SDL_GetWindowID(Game1.Window.Handle)).CopyTo(e, 8);
             e[12] = (byte)(gained ? 12 : 13);
             PushEvent(e);
             Until(() => Game1.IsActive == gained, 1);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using CootieLibrary;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -62,6 +64,21 @@ namespace CootieBug.Tests
             cootie.Damage(100);
             Assert.Equal(0, cootie.Health);
             Assert.Equal(Vector2.Zero, cootie.Velocity);
+        }
+
+        [Fact]
+        public void CopyCootiesLeavesTheOriginalsAlone()
+        {
+            Garfield garfield = new Garfield();
+            garfield.CopyCooties();
+            List<Cootie> copies = garfield.GetCopyCooties();
+
+            Assert.Equal(garfield.Cooties.Select(c => (c.Health, c.Position, c.Velocity)), copies.Select(c => (c.Health, c.Position, c.Velocity)));
+            copies[0].Position += new Vector2(5, 5);
+            copies[0].Damage(100);
+            Assert.Equal(100, garfield.Cooties[0].Health);
+            Assert.Equal(new Vector2(521, 1029), garfield.Cooties[0].Position);
+            Assert.Equal(new Vector2(50, 50), garfield.Cooties[0].Velocity);
         }
     }
 }
