@@ -47,13 +47,15 @@ namespace CootieLibrary
         {
             get
             {
-                // A vertical wall divides by zero here; Atan of infinity gives a quarter turn and
-                // neither branch adds to it.
+                // A vertical wall divides by zero here; Atan of infinity gives a quarter turn, which
+                // the last branch takes back to none (downwards) or a half turn (upwards).
                 float rotation = (float)Math.Atan((EndPt.Y - BeginPt.Y) / (EndPt.X - BeginPt.X));
                 if (EndPt.X - BeginPt.X > 0)
                     rotation += 3 * (float)Math.PI / 2;
                 else if (EndPt.X - BeginPt.X < 0)
                     rotation += (float)Math.PI / 2;
+                else
+                    rotation -= (float)Math.PI / 2;
                 return rotation;
             }
         }

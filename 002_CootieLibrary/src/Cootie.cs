@@ -32,6 +32,8 @@ namespace CootieLibrary
 
         private Vector2 velocity;
         private float rotation;
+        // One generator for all cooties, so bugs jittering in the same frame draw different values.
+        private static Random random = new Random();
 
 
         // constructors
@@ -204,9 +206,10 @@ namespace CootieLibrary
             if (Health <= 0)
                 return;
             // Atan only covers half a turn, so the X sign adds a quarter or three quarters of a
-            // turn to face the sprite along its velocity.
+            // turn to face the sprite along its velocity; straight up or down (X of zero) takes
+            // the quarter turn, as Atan of infinity is then a quarter turn either way.
             rotation = (float)Math.Atan(Velocity.Y / Velocity.X);
-            if (Velocity.X > 0)
+            if (Velocity.X >= 0)
                 rotation += (float)Math.PI / 2;
             else
                 rotation += 3 * (float)Math.PI / 2;
@@ -216,9 +219,6 @@ namespace CootieLibrary
         {
             if (Health <= 0)
                 return;
-            // A new Random each call is seeded from the clock, so calls close together can draw
-            // the same values.
-            Random random = new Random();
             float degreeAngle = cw ? 0.08f * (float)random.NextDouble() : -0.08f * (float)random.NextDouble();
             Matrix rotate = Matrix.CreateRotationZ(degreeAngle);
             Velocity = Vector2.Transform(Velocity, rotate);
@@ -250,18 +250,20 @@ namespace CootieLibrary
 
         public void Damage(int damage)
         {
-            // Catches a bug built with zero or less health, so the speed ratio below has a nonzero
-            // divisor once Health is positive.
+            // Catches a bug built with zero or less health, so initialHealth holds the health it has
+            // once Health is positive.
             if (initialHealth <= 0)
                 initialHealth = Health;
+            int healthBefore = Health;
             Health -= damage;
             if (Health < 0)
                 Health = 0;
 
 
             // Speed falls in proportion to health left: at 40 of 100 the velocity is 0.4 of full,
-            // and at zero it stops.
-            Velocity *= (1f * Health / initialHealth);
+            // and at zero it stops. Each hit scales by health left over health before it, so hits
+            // add up to that ratio (a bug already at zero stays stopped).
+            Velocity *= (1f * Health / Math.Max(healthBefore, 1));
 
             if (Health <= 0)
             {

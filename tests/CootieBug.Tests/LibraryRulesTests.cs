@@ -52,6 +52,27 @@ namespace CootieBug.Tests
         }
 
         [Fact]
+        public void RotationTurnsWallsAndBugsAlongTheirWayEvenStraightUpOrDown()
+        {
+            // A wall's texture is stretched along its Y, so a rotated (0, Length) must run from
+            // BeginPt to EndPt; a bug's sprite faces up, so a rotated (0, -30) must run along its
+            // velocity: across, back, down and up the screen.
+            foreach (Vector2 end in new[] { new Vector2(30, 0), new Vector2(-30, 0), new Vector2(0, 30), new Vector2(0, -30) })
+            {
+                Boundary wall = new Boundary(new Vector2(10, 10), new Vector2(10, 10) + end);
+                Vector2 drawn = Vector2.Transform(new Vector2(0, wall.Length), Matrix.CreateRotationZ(wall.Rotation));
+                Assert.Equal(end.X, drawn.X, 3);
+                Assert.Equal(end.Y, drawn.Y, 3);
+
+                Cootie cootie = new Cootie(new Vector2(10, 10));
+                cootie.Velocity = end;
+                Vector2 facing = Vector2.Transform(new Vector2(0, -30), Matrix.CreateRotationZ(cootie.Rotation));
+                Assert.Equal(end.X, facing.X, 3);
+                Assert.Equal(end.Y, facing.Y, 3);
+            }
+        }
+
+        [Fact]
         public void DamageTakesHealthScalesSpeedAndStopsAtZero()
         {
             Cootie cootie = new Cootie(new Vector2(10, 10));
@@ -60,6 +81,10 @@ namespace CootieBug.Tests
             cootie.Damage(25);
             Assert.Equal(75, cootie.Health);
             Assert.Equal(30f, cootie.Velocity.X, 3);
+
+            // A second hit leaves half the health, so half the full speed, not 0.75 x 0.5 of it.
+            cootie.Damage(25);
+            Assert.Equal(20f, cootie.Velocity.X, 3);
 
             cootie.Damage(100);
             Assert.Equal(0, cootie.Health);
