@@ -446,6 +446,8 @@ namespace CootieBug
                         // matching what SaveData writes.
                         settings.ConformanceLevel = ConformanceLevel.Fragment;
                         settings.IgnoreWhitespace = true;
+                        // The reader closes the file stream it is given when it is disposed.
+                        settings.CloseInput = true;
 
                         // Stream the "file" (container) and read it
                         using (XmlReader reader = XmlReader.Create(container.OpenFile("HighScoreData.xml", FileMode.OpenOrCreate), settings))
@@ -527,6 +529,8 @@ namespace CootieBug
                         settings.ConformanceLevel = ConformanceLevel.Fragment;
                         settings.Indent = true;
                         settings.OmitXmlDeclaration = true;
+                        // The writer closes the file stream it is given when it is disposed.
+                        settings.CloseOutput = true;
 
                         // Create a new xml with the given filename and wrap the writer around the stream
                         using (XmlWriter writer = XmlWriter.Create(container.CreateFile("HighScoreData.xml"), settings))

@@ -187,14 +187,15 @@ namespace CootieBug {
                 // of 0.5.
                 float sliderScale = BAR_LENGTH / (1.0f * sliderBarTexture.Width);
                 position = new Vector2(valueCenterX, startY);
-                Vector2 sliderBarOrigin = new Vector2(0, sliderScale * sliderBarTexture.Height / 2);
+                // The origin is in texture pixels; Draw scales it with the texture.
+                Vector2 sliderBarOrigin = new Vector2(0, sliderBarTexture.Height / 2f);
                 spriteBatch.Draw(sliderBarTexture, position, null, Color.White, 0, sliderBarOrigin, sliderScale, SpriteEffects.None, 0.5f);
 
                 // Scale times texture width equals BAR_LENGTH, so the knob moves percent times 250
                 // pixels along the bar. For example, 0.5 puts it 125 pixels in.
                 float sliderPosition = valueCenterX + percent * sliderScale * sliderBarTexture.Width;
                 position = new Vector2(sliderPosition, startY);
-                Vector2 sliderKnobOrigin = new Vector2(sliderScale * sliderKnobTexture.Width, sliderScale * sliderKnobTexture.Height);
+                Vector2 sliderKnobOrigin = new Vector2(sliderKnobTexture.Width, sliderKnobTexture.Height);
                 spriteBatch.Draw(sliderKnobTexture, position, null, Color.White, 0, sliderKnobOrigin, sliderScale, SpriteEffects.None, 0);
 
                 // Rows advance by the label height, matching the total used for vertical centring.
