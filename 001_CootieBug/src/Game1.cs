@@ -1139,9 +1139,10 @@ namespace CootieBug
                         {
                             Rectangle bounds = cootie.GetBounds();
                             float distance = GetDistanceToSegment(cootie.Position, beginPt, endPt);
-                            // Reverse velocity vector of cootie
+                            // Reverse velocity vector of cootie; a crushed cootie has none to be
+                            // pushed off with, so it stays where it is.
 
-                            if (Math.Abs(distance) < (bounds.Height * 0.5f))
+                            if (Math.Abs(distance) < (bounds.Height * 0.5f) && cootie.Health > 0)
                             {
                                 Vector2 normal = GetNormalForSegment(beginPt, endPt);
                                 cootie.Velocity = Vector2.Reflect(cootie.Velocity, normal);

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using CootieLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace CootieBug.Tests
@@ -133,6 +134,22 @@ namespace CootieBug.Tests
                 s.Frames(5);
                 Assert.True(cooties[0].Velocity.X < 0);
                 Assert.True(cooties[1].Velocity.X > 0);
+
+                // A bug crushed 10 pixels inside the edge, where a push from another bug can leave
+                // it, stays there: it has no speed to be pushed off with.
+                Vector2 nearEdge = new Vector2(1847, 1080);
+                cooties[1].Position = customer.CenterPoint;
+                s.Get<Camera2d>("camera").Position = nearEdge;
+                s.Get<Reticule>("reticule").Position = nearEdge;
+                s.Press(Keys.Space);
+                for (int i = 0; cooties[0].Health > 0; i++)
+                {
+                    Assert.True(i < 60, "the swab never landed");
+                    cooties[0].Position = nearEdge;
+                    cooties[0].Velocity = new Vector2(300, 0);
+                    s.Frames();
+                }
+                Assert.Equal(nearEdge, cooties[0].Position);
             });
         }
     }
