@@ -28,7 +28,6 @@ namespace CootieLibrary
         private bool cw;
         private bool isLastFrame;
         private float elapsedLastFrame;
-        private int initialHealth;
 
         private Vector2 velocity;
         private float rotation;
@@ -66,8 +65,6 @@ namespace CootieLibrary
 
         public void Initialize()
         {
-            // assumes health is instantiated
-            initialHealth = Health;
             // set animation
             frame = 0;
             counter = 0;
@@ -250,10 +247,6 @@ namespace CootieLibrary
 
         public void Damage(int damage)
         {
-            // Catches a bug built with zero or less health, so initialHealth holds the health it has
-            // once Health is positive.
-            if (initialHealth <= 0)
-                initialHealth = Health;
             int healthBefore = Health;
             Health -= damage;
             if (Health < 0)
