@@ -33,12 +33,12 @@ namespace CootieBug {
             menuItems = new List<MenuItem>();
             // The text "Play" is also matched in HandleInput and Draw, so renaming this entry
             // breaks resume handling.
-            menuItems.Add(new MenuItem("Play", 2));
-            menuItems.Add(new MenuItem("Settings", 9));
-            menuItems.Add(new MenuItem("Help", 10));
-            menuItems.Add(new MenuItem("HighScores", 11));
-            // Quit and the cancel action both pass state 7.
-            menuItems.Add(new MenuItem("Quit", 7));
+            menuItems.Add(new MenuItem("Play", Game1.INTRO_STATE));
+            menuItems.Add(new MenuItem("Settings", Game1.SETTINGS_STATE));
+            menuItems.Add(new MenuItem("Help", Game1.HELP_STATE));
+            menuItems.Add(new MenuItem("HighScores", Game1.HIGHSCORE_STATE));
+            // Quit and the cancel action both pass VICTORY_STATE.
+            menuItems.Add(new MenuItem("Quit", Game1.VICTORY_STATE));
 
             menuUp = new InputAction(
                 new Buttons[] { Buttons.DPadUp, Buttons.LeftThumbstickUp },
@@ -85,7 +85,7 @@ namespace CootieBug {
                     game.SwitchState(menuItems[selectedEntry].State);   
             }
             else if(menuCancel.Evaluate(input, controllingPlayer, out playerIndex)) {
-                game.SwitchState(7);
+                game.SwitchState(Game1.VICTORY_STATE);
             }
         }
 
