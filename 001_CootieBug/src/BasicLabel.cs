@@ -12,13 +12,12 @@ namespace CootieBug {
     class BasicLabel {
         public static String ASSET_NAME = "LabelFont";
         /// <summary>
-        /// Anchor codes for the corner of the text that sits on Position. Origin switches on these
-        /// literal values, so keep the two in step.
+        /// Anchor codes for the corner of the text that sits on Position.
         /// </summary>
-        public static int ANCHOR_NW = 1;
-        public static int ANCHOR_SW = 2;
-        public static int ANCHOR_NE = 3;
-        public static int ANCHOR_SE = 4;
+        public const int ANCHOR_NW = 1;
+        public const int ANCHOR_SW = 2;
+        public const int ANCHOR_NE = 3;
+        public const int ANCHOR_SE = 4;
         public static CultureInfo EN_US = new CultureInfo("en-US");
 
         private SpriteFont myFont;
@@ -45,13 +44,13 @@ namespace CootieBug {
 
         public Vector2 Origin {
             get {
-                // Any value other than 1, 2 or 3 falls to the default, so it anchors south-east.
+                // Any value other than NW, SW or NE falls to the default, so it anchors south-east.
                 switch(Anchor) {
-                    case 1: return new Vector2(0, 0);
+                    case ANCHOR_NW: return new Vector2(0, 0);
                     // South-west puts Position at the bottom-left of the text, so the text rises
                     // above it.
-                    case 2: return new Vector2(0, myFont.MeasureString(Text).Y);
-                    case 3: return new Vector2(myFont.MeasureString(Text).X, 0);
+                    case ANCHOR_SW: return new Vector2(0, myFont.MeasureString(Text).Y);
+                    case ANCHOR_NE: return new Vector2(myFont.MeasureString(Text).X, 0);
                     default: return new Vector2(myFont.MeasureString(Text).X, myFont.MeasureString(Text).Y);
                 } 
             }
