@@ -2159,7 +2159,7 @@ namespace CootieBug
             // Centres the text on the 36-pixel button. Text 24 high sits 6 pixels below the
             // button's top, 7 pixels right of it.
             Vector2 position = new Vector2(buttonA.Right + 7, buttonA.Top +
-                (36 - (bannerFont.MeasureString(text)).Y) / 2);
+                (buttonSize - (bannerFont.MeasureString(text)).Y) / 2);
             Vector2 shadowPosition = position + new Vector2(2, 2);
 
             spriteBatch.Draw(buttonATexture, buttonA, Color.White);
@@ -2177,7 +2177,7 @@ namespace CootieBug
             Rectangle buttonB = new Rectangle((int)(GraphicsDevice.Viewport.Width * 0.6f),
                 titleSafeArea.Bottom - 72, buttonSize, buttonSize);
             Vector2 position = new Vector2(buttonB.Right + 7, buttonB.Top +
-                (36 - (bannerFont.MeasureString(text)).Y) / 2);
+                (buttonSize - (bannerFont.MeasureString(text)).Y) / 2);
             Vector2 shadowPosition = position + new Vector2(2, 2);            
 
             spriteBatch.Draw(buttonBTexture, buttonB, Color.White);
@@ -2195,7 +2195,7 @@ namespace CootieBug
             Rectangle buttonX = new Rectangle((int)(GraphicsDevice.Viewport.Width * 0.2f),
                 titleSafeArea.Bottom - 72, buttonSize, buttonSize);
             Vector2 position = new Vector2(buttonX.Right + 7, buttonX.Top + 
-                (36 - (bannerFont.MeasureString(text)).Y) / 2);
+                (buttonSize - (bannerFont.MeasureString(text)).Y) / 2);
             Vector2 shadowPosition = position + new Vector2(2, 2);            
 
             spriteBatch.Draw(buttonXTexture, buttonX, Color.White);
@@ -2213,7 +2213,7 @@ namespace CootieBug
             Rectangle buttonY = new Rectangle((int)(GraphicsDevice.Viewport.Width * 0.2f),
                 titleSafeArea.Bottom - 72, buttonSize, buttonSize);
             Vector2 position = new Vector2(buttonY.Right + 7, buttonY.Top +
-                (36 - (bannerFont.MeasureString(text)).Y) / 2);
+                (buttonSize - (bannerFont.MeasureString(text)).Y) / 2);
             Vector2 shadowPosition = position + new Vector2(2, 2);
 
             spriteBatch.Draw(buttonYTexture, buttonY, Color.White);
