@@ -1231,15 +1231,15 @@ namespace CootieBug
            
             /*** Begin attack!!! ***/
             // Calculate x- and y- coordinates of difference between qtip tip
-            // and target, and trepidation between both
+            // and target, and between the qtip shadow and target
             Vector2 difference = Vector2.Zero;
-            Vector2 trepidation = Vector2.Zero;
+            Vector2 shadowDifference = Vector2.Zero;
 
             // Attack!  Stab, delay, then recoil...
             if (qtip.IsAttacking())
             {
                 difference = reticule.Position - qtip.Position;
-                trepidation = reticule.Position - qtip.ShadowPosition;
+                shadowDifference = reticule.Position - qtip.ShadowPosition;
 
                 // If near-by enough, assume hit...
                 if ((difference.Length() <= 5.0f) ||
@@ -1258,7 +1258,7 @@ namespace CootieBug
             if (qtip.IsRecoiling())
             {
                 difference = qtip.Position - reticule.Position;
-                trepidation = qtip.ShadowPosition - reticule.Position;
+                shadowDifference = qtip.ShadowPosition - reticule.Position;
 
                 // Reset if back in original position
                 if (difference.Length() >= Qtip.READY_POSITION.Length())
@@ -1280,9 +1280,9 @@ namespace CootieBug
             qtip.Position += difference * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // Update qtip shadow position
-            trepidation = Vector2.Normalize(trepidation);
-            trepidation *= (float)qtip.ShadowVelocity;            
-            qtip.ShadowPosition += trepidation * (float)gameTime.ElapsedGameTime.TotalSeconds;            
+            shadowDifference = Vector2.Normalize(shadowDifference);
+            shadowDifference *= (float)qtip.ShadowVelocity;            
+            qtip.ShadowPosition += shadowDifference * (float)gameTime.ElapsedGameTime.TotalSeconds;            
         }
 
         /// <summary>
