@@ -248,7 +248,7 @@ namespace CootieBug
                     // The callback only completes the async call; the button pressed is not used.
                     Guide.BeginShowMessageBox(title, text, buttons, 0, MessageBoxIcon.Alert, delegate(IAsyncResult r)
                     {
-                        int? b = Guide.EndShowMessageBox(r);
+                        Guide.EndShowMessageBox(r);
                     }, null);
                 }
                 catch (GuideAlreadyVisibleException e)
@@ -321,7 +321,7 @@ namespace CootieBug
 
                         Guide.BeginShowMessageBox(title, text, buttons, 0, MessageBoxIcon.Alert, delegate(IAsyncResult result)
                         {
-                            int? input = Guide.EndShowMessageBox(result);
+                            Guide.EndShowMessageBox(result);
                         }, null);
                     }
                     catch (GuideAlreadyVisibleException e)
@@ -371,7 +371,7 @@ namespace CootieBug
 
                         Guide.BeginShowMessageBox(title, text, buttons, 0, MessageBoxIcon.Alert, delegate(IAsyncResult result)
                         {
-                            int? input = Guide.EndShowMessageBox(result);
+                            Guide.EndShowMessageBox(result);
                         }, null);
                     }
                     catch (GuideAlreadyVisibleException e)
@@ -1273,7 +1273,7 @@ namespace CootieBug
             difference = Vector2.Normalize(difference);
 
             // Then, scale off the velocity of the weapon
-            difference *= (float)qtip.Velocity;
+            difference *= qtip.Velocity;
             difference *= attackSpeedMult;
 
             // Update qtip position
@@ -1281,7 +1281,7 @@ namespace CootieBug
 
             // Update qtip shadow position
             shadowDifference = Vector2.Normalize(shadowDifference);
-            shadowDifference *= (float)qtip.ShadowVelocity;            
+            shadowDifference *= qtip.ShadowVelocity;            
             qtip.ShadowPosition += shadowDifference * (float)gameTime.ElapsedGameTime.TotalSeconds;            
         }
 
@@ -1460,8 +1460,7 @@ namespace CootieBug
             }
 
             invertMatrix = Matrix.Invert(camera.GetTransformationMatrix(GraphicsDevice));
-            Vector2 position2 = Vector2.Transform(transformedPosition, invertMatrix);
-            reticule.Position = position2;
+            reticule.Position = Vector2.Transform(transformedPosition, invertMatrix);
 
             // Check for attack input
             if (currentKeyboardState.IsKeyDown(Keys.Space) ||
@@ -1954,12 +1953,11 @@ namespace CootieBug
                     // Draw all bruises
                     foreach (Vector2 bruise in bruises)
                     {
-                        Vector2 p = bruise;
                         Texture2D texture = customer.GetBruiseTexture();
                         // Halving the texture size with >> 1 centres the bruise on its point. A
                         // 32-pixel bruise at (100,100) is drawn from (84,84).
-                        int xo = (int)(p.X - (texture.Width >> 1));
-                        int yo = (int)(p.Y - (texture.Height >> 1));
+                        int xo = (int)(bruise.X - (texture.Width >> 1));
+                        int yo = (int)(bruise.Y - (texture.Height >> 1));
                         Rectangle rect = new Rectangle(xo, yo, texture.Width, texture.Height);
                         spriteBatch.Draw(texture, rect, Color.White);                            
                     }
@@ -2068,10 +2066,9 @@ namespace CootieBug
             // Draw all bruises
             foreach (Vector2 bruise in bruises)
             {
-                Vector2 p = bruise;
                 Texture2D texture = customer.GetBruiseTexture();
-                int xo = (int)(p.X - (texture.Width >> 1));
-                int yo = (int)(p.Y - (texture.Height >> 1));
+                int xo = (int)(bruise.X - (texture.Width >> 1));
+                int yo = (int)(bruise.Y - (texture.Height >> 1));
                 Rectangle rect = new Rectangle(xo, yo, texture.Width, texture.Height);
                 spriteBatch.Draw(texture, rect, Color.White);                            
             }
@@ -2236,16 +2233,14 @@ namespace CootieBug
             float maxHeight = 0;
             foreach (HighScore score in highScores)
             {
-                HighScore thisScore = score;
+                if (bannerFont.MeasureString(score.Gamertag).X > maxGamertag)
+                    maxGamertag = bannerFont.MeasureString(score.Gamertag).X;
+                if (bannerFont.MeasureString(score.Score.ToString("C0", usa)).X > maxScore)
+                    maxScore = bannerFont.MeasureString(score.Score.ToString("C0", usa)).X;
+                if (bannerFont.MeasureString(score.Level.ToString()).X > maxLevel)
+                    maxLevel = bannerFont.MeasureString(score.Level.ToString()).X;
 
-                if (bannerFont.MeasureString(thisScore.Gamertag).X > maxGamertag)
-                    maxGamertag = bannerFont.MeasureString(thisScore.Gamertag).X;
-                if (bannerFont.MeasureString(thisScore.Score.ToString("C0", usa)).X > maxScore)
-                    maxScore = bannerFont.MeasureString(thisScore.Score.ToString("C0", usa)).X;
-                if (bannerFont.MeasureString(thisScore.Level.ToString()).X > maxLevel)
-                    maxLevel = bannerFont.MeasureString(thisScore.Level.ToString()).X;
-
-                maxHeight += bannerFont.MeasureString(thisScore.Gamertag).Y;
+                maxHeight += bannerFont.MeasureString(score.Gamertag).Y;
             }
 
             // Find total width, position of columns, and optimal height
@@ -2260,21 +2255,19 @@ namespace CootieBug
 
             foreach (HighScore score in highScores)
             {
-                HighScore thisScore = score;
-                
                 // Draw gamertag left-aligned                
                 position = new Vector2(startingX, startingY);
-                spriteBatch.DrawString(bannerFont, thisScore.Gamertag, position, Color.White);
+                spriteBatch.DrawString(bannerFont, score.Gamertag, position, Color.White);
 
                 // Draw score
-                position = new Vector2(gamertagColumn - (bannerFont.MeasureString(thisScore.Score.ToString("C0", usa)).X), startingY);
-                spriteBatch.DrawString(bannerFont, thisScore.Score.ToString("C0", usa), position, Color.White);
+                position = new Vector2(gamertagColumn - (bannerFont.MeasureString(score.Score.ToString("C0", usa)).X), startingY);
+                spriteBatch.DrawString(bannerFont, score.Score.ToString("C0", usa), position, Color.White);
 
                 // Draw level
-                position = new Vector2(scoreColumn - (bannerFont.MeasureString(thisScore.Level.ToString()).X), startingY);
-                spriteBatch.DrawString(bannerFont, thisScore.Level.ToString(), position, Color.White);
+                position = new Vector2(scoreColumn - (bannerFont.MeasureString(score.Level.ToString()).X), startingY);
+                spriteBatch.DrawString(bannerFont, score.Level.ToString(), position, Color.White);
 
-                startingY += bannerFont.MeasureString(thisScore.Gamertag).Y;
+                startingY += bannerFont.MeasureString(score.Gamertag).Y;
             }
 
         }
