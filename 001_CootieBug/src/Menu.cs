@@ -112,7 +112,6 @@ namespace CootieBug {
             Vector2 position = new Vector2(centerX, startY);
 
             for(int i = 0; i < menuItems.Count; ++i) {
-                MenuItem menuItem = menuItems[i];
                 string menuText = menuItems[i].Text;
                 if(menuText.Equals("Play") && game.Level > 0)
                     menuText = "Resume";

@@ -170,10 +170,8 @@ namespace CootieBug {
             float startY = (game.GraphicsDevice.Viewport.Height - height) * 0.5f;
 
             for(int i = 0; i < settingsItems.Count; ++i) {
-                SettingsItem settingsItem = settingsItems[i];
                 string menuText = settingsItems[i].Text;
 
-                int value = settingsItems[i].Value;
                 float percent = settingsItems[i].Percent;
 
                 Color color = (i == selectedEntry) ? Color.LightSteelBlue : Color.White;
