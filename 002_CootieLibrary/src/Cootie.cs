@@ -216,8 +216,8 @@ namespace CootieLibrary
         {
             if (Health <= 0)
                 return;
-            float degreeAngle = cw ? 0.08f * (float)random.NextDouble() : -0.08f * (float)random.NextDouble();
-            Matrix rotate = Matrix.CreateRotationZ(degreeAngle);
+            float angle = cw ? 0.08f * (float)random.NextDouble() : -0.08f * (float)random.NextDouble();
+            Matrix rotate = Matrix.CreateRotationZ(angle);
             Velocity = Vector2.Transform(Velocity, rotate);
 
 
@@ -240,8 +240,8 @@ namespace CootieLibrary
         public void Tweak(double d)
         {
             // d is a fraction of a full turn: 0.25 turns the velocity a quarter circle.
-            float degreeAngle = (float)(2 * Math.PI * d);
-            Matrix rotate = Matrix.CreateRotationZ(degreeAngle);
+            float angle = (float)(2 * Math.PI * d);
+            Matrix rotate = Matrix.CreateRotationZ(angle);
             Velocity = Vector2.Transform(Velocity, rotate);
         }
 
