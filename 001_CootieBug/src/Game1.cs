@@ -2230,7 +2230,7 @@ namespace CootieBug
             float maxGamertag = 0;
             float maxScore = 0;
             float maxLevel = 0;
-            float maxHeight = 0;
+            float totalHeight = 0;
             foreach (HighScore score in highScores)
             {
                 if (bannerFont.MeasureString(score.Gamertag).X > maxGamertag)
@@ -2240,18 +2240,17 @@ namespace CootieBug
                 if (bannerFont.MeasureString(score.Level.ToString()).X > maxLevel)
                     maxLevel = bannerFont.MeasureString(score.Level.ToString()).X;
 
-                maxHeight += bannerFont.MeasureString(score.Gamertag).Y;
+                totalHeight += bannerFont.MeasureString(score.Gamertag).Y;
             }
 
             // Find total width, position of columns, and optimal height
             float totalWidth = maxGamertag + 40 + maxScore + 40 + maxLevel;
             float startingX = (GraphicsDevice.Viewport.Width - totalWidth) * 0.5f;
-            // The right edge that score strings align to. scoreColumn is the right edge for level
-            // strings.
-            float gamertagColumn = startingX + maxGamertag + 40 + maxScore;
-            float scoreColumn = gamertagColumn + 40 + maxLevel;
+            // The right edges that score and level strings align to.
+            float scoreColumn = startingX + maxGamertag + 40 + maxScore;
+            float levelColumn = scoreColumn + 40 + maxLevel;
             // The table is centred vertically by the summed line heights.
-            float startingY = (GraphicsDevice.Viewport.Height - maxHeight) * 0.5f;            
+            float startingY = (GraphicsDevice.Viewport.Height - totalHeight) * 0.5f;            
 
             foreach (HighScore score in highScores)
             {
@@ -2260,11 +2259,11 @@ namespace CootieBug
                 spriteBatch.DrawString(bannerFont, score.Gamertag, position, Color.White);
 
                 // Draw score
-                position = new Vector2(gamertagColumn - (bannerFont.MeasureString(score.Score.ToString("C0", usa)).X), startingY);
+                position = new Vector2(scoreColumn - (bannerFont.MeasureString(score.Score.ToString("C0", usa)).X), startingY);
                 spriteBatch.DrawString(bannerFont, score.Score.ToString("C0", usa), position, Color.White);
 
                 // Draw level
-                position = new Vector2(scoreColumn - (bannerFont.MeasureString(score.Level.ToString()).X), startingY);
+                position = new Vector2(levelColumn - (bannerFont.MeasureString(score.Level.ToString()).X), startingY);
                 spriteBatch.DrawString(bannerFont, score.Level.ToString(), position, Color.White);
 
                 startingY += bannerFont.MeasureString(score.Gamertag).Y;

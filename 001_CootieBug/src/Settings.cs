@@ -164,9 +164,9 @@ namespace CootieBug {
             // The row is the widest label, a 40-pixel gap, then the bar, and the whole row is
             // centred. For example, a 100-pixel label gives 390 pixels in total.
             float totalWidth = width + 40 + BAR_LENGTH;
-            float centerX = (game.GraphicsDevice.Viewport.Width - totalWidth) * 0.5f;
+            float startX = (game.GraphicsDevice.Viewport.Width - totalWidth) * 0.5f;
             // Every bar starts at the same x, so sliders line up even when labels differ in width.
-            float valueCenterX = centerX + width + 40;
+            float valueStartX = startX + width + 40;
             float startY = (game.GraphicsDevice.Viewport.Height - height) * 0.5f;
 
             for(int i = 0; i < settingsItems.Count; ++i) {
@@ -176,7 +176,7 @@ namespace CootieBug {
 
                 Color color = (i == selectedEntry) ? Color.LightSteelBlue : Color.White;
 
-                Vector2 position = new Vector2(centerX, startY);
+                Vector2 position = new Vector2(startX, startY);
                 Vector2 textOrigin = new Vector2(0, myFont.MeasureString(menuText).Y / 2.5f);
                 spriteBatch.DrawString(myFont, menuText, position, color, 0, textOrigin, 1.0f, SpriteEffects.None, 0);
 
@@ -184,14 +184,14 @@ namespace CootieBug {
                 // long, whatever the texture size. For example, a 500-pixel texture gets a scale
                 // of 0.5.
                 float sliderScale = BAR_LENGTH / (1.0f * sliderBarTexture.Width);
-                position = new Vector2(valueCenterX, startY);
+                position = new Vector2(valueStartX, startY);
                 // The origin is in texture pixels; Draw scales it with the texture.
                 Vector2 sliderBarOrigin = new Vector2(0, sliderBarTexture.Height / 2f);
                 spriteBatch.Draw(sliderBarTexture, position, null, Color.White, 0, sliderBarOrigin, sliderScale, SpriteEffects.None, 0.5f);
 
                 // Scale times texture width equals BAR_LENGTH, so the knob moves percent times 250
                 // pixels along the bar. For example, 0.5 puts it 125 pixels in.
-                float sliderPosition = valueCenterX + percent * sliderScale * sliderBarTexture.Width;
+                float sliderPosition = valueStartX + percent * sliderScale * sliderBarTexture.Width;
                 position = new Vector2(sliderPosition, startY);
                 Vector2 sliderKnobOrigin = new Vector2(sliderKnobTexture.Width, sliderKnobTexture.Height);
                 spriteBatch.Draw(sliderKnobTexture, position, null, Color.White, 0, sliderKnobOrigin, sliderScale, SpriteEffects.None, 0);
